@@ -458,30 +458,10 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             }
             else
             {
-                // On a tie on the split axis, only one child is searched, chosen by the other
-                // coordinate.
-                if (node.IsLevelEven)
-                {
-                    if (Point2D.Y_ORDER.Compare(point, node.Point2D) < 0)
-                    {
-                        nearestNode = Nearest(node.LbTree, point, nearestNode);
-                    }
-                    else
-                    {
-                        nearestNode = Nearest(node.RtTree, point, nearestNode);
-                    }
-                }
-                else
-                {
-                    if (Point2D.X_ORDER.Compare(point, node.Point2D) < 0)
-                    {
-                        nearestNode = Nearest(node.LbTree, point, nearestNode);
-                    }
-                    else
-                    {
-                        nearestNode = Nearest(node.RtTree, point, nearestNode);
-                    }
-                }
+                // On a tie on the split axis the query lies on the splitting line, so the nearest
+                // point may be on either side, and both children are searched.
+                nearestNode = Nearest(node.LbTree, point, nearestNode);
+                nearestNode = Nearest(node.RtTree, point, nearestNode);
             }
 
             return nearestNode;
