@@ -20,9 +20,13 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
     }
 
     private void SymbolChanged(SymbolType oldSymbol, SymbolType newSymbol) {
-      // Replacing _symbol does not reapply Stroke, Fill, StrokeThickness or Size. Each reaches
-      // _symbol only through its own change callback, which fires only when that value changes.
+      // The new symbol takes the item's current Stroke, Fill, StrokeThickness and Size, which may
+      // have been set before the Symbol, as XAML does in attribute order.
       _symbol = Symbols.FromSymbolType(newSymbol);
+      _symbol.Stroke = Stroke;
+      _symbol.Fill = Fill;
+      _symbol.StrokeThickness = StrokeThickness;
+      _symbol.Size = Size;
       IsDirty = true;
     }
 

@@ -200,6 +200,10 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
           dc.DrawRectangle(Brushes.Transparent, new Pen(Brushes.Transparent, 0),
             new Rect(0, 0, this.ActualWidth, this.ActualHeight));
         }
+
+        // A new visual starts at Offset (0,0), where the series, whose Y is negated, lie above
+        // the panel, so it takes the panel's offset at once.
+        OffsetPanel();
       }
 
       // After a rebuild every series is re-rendered into the new visual, not just the dirty ones.

@@ -674,7 +674,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 		public PointWithData NearestPoint2D(Point point)
 		{
-			// The result carries only coordinates. Data is null and IsVisible is false.
+			// The result carries only coordinates. Data and IsVisible are null.
 			Point2D result = _kdTree.Nearest(new Point2D(point));
 			PointWithData pwd = new PointWithData(result.X, result.Y);
 			return pwd;
@@ -740,9 +740,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
         public PointWithData()
 		{
-            // Every constructor chaining here leaves IsVisible false. Only the four-argument
-            // constructor can make it null, and null marks a point that carries no visibility.
-            IsVisible = false;
+            // IsVisible stays null, which marks a point that carries no visibility. Only the
+            // four-argument constructor can set it.
 		}
 
 		public PointWithData(Point point)
@@ -807,7 +806,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 		{
 			foreach (Point point in list)
 			{
-				// Points made this way have IsVisible false, not null.
+				// Points made this way carry no visibility: IsVisible is null.
 				this.Items.Add(new PointWithData(point));
 			}
 		}
