@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ChartExample
+{
+    public partial class App : Application
+    {
+    }
+}
