@@ -338,6 +338,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
                 {
                     if (Marker == Marker.MouseMarker)
                     {
+                        IsMarkingEnabled = true;
                         MarkerPoint = e.GetPosition(partDataPanel);
                     }
                     else
@@ -487,9 +488,10 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             double verticalChange = e.VerticalChange;
 
             // The change is treated as measured from the drag start, which is why it is applied to
-            // dragX and dragY rather than to the current Offset.
+            // dragX and dragY rather than to the current Offset. The content follows the mouse:
+            // it moves right as Offset.X falls and down as Offset.Y grows.
             var newX = dragX - horizontalChange;
-            var newY = dragY - verticalChange;
+            var newY = dragY + verticalChange;
 
             Offset = new Point(newX, newY);
         }
