@@ -21,17 +21,13 @@ namespace TeltaTro.RasterEngine.UI.ChartControl.Tests
             return tree;
         }
 
-        private static void AssertSamePoint(Point2D expected, Point2D actual)
-        {
-            Assert.Equal(expected.X, actual.X);
-            Assert.Equal(expected.Y, actual.Y);
-        }
-
         [Fact]
         public void NearestIsTheClosestOfAllThePoints()
         {
             // (5,0) ties with (5,5) on the root's split axis; (6,0) lies on the other side of it.
-            AssertSamePoint(P(6, 0), TreeOf(P(5, 5), P(4, 100), P(6, 0)).Nearest(P(5, 0)));
+            Point2D nearest = TreeOf(P(5, 5), P(4, 100), P(6, 0)).Nearest(P(5, 0));
+            Assert.Equal(6, nearest.X);
+            Assert.Equal(0, nearest.Y);
 
             Point2D[] points = Enumerable.Range(0, 200)
                 .Select(i => P((i * 37) % 101 - 50, (i * 53) % 97 - 48))
