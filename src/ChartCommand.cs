@@ -1,29 +1,21 @@
 using System;
-using System.Windows.Input;
+using TeltaTro.RasterEngine.UI.Common.Commands;
 
 namespace TeltaTro.RasterEngine.UI.ChartControl.Commands
 {
     /// <summary>
     /// A command of the chart's context menu, with the text and the image that show it.
     /// </summary>
-    public abstract class ChartCommand : ICommand
+    public abstract class ChartCommand : RelayCommand
     {
+        protected ChartCommand(Action<object> execute)
+            : base(execute)
+        {
+        }
+
         public string DisplayName { get; set; }
 
         public string ImageUri { get; set; }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter)
-        {
-            return true;
-        }
-
-        public abstract void Execute(object parameter);
     }
 
     /// <summary>
@@ -31,18 +23,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl.Commands
     /// </summary>
     public class MouseInteractionModeCommand : ChartCommand
     {
-        private readonly Chart chart;
-        private readonly MouseInteractionMode mouseInteractionMode;
-
         public MouseInteractionModeCommand(Chart chart, MouseInteractionMode mouseInteractionMode)
+            : base(parameter => chart.MouseInteractionMode = mouseInteractionMode)
         {
-            this.chart = chart;
-            this.mouseInteractionMode = mouseInteractionMode;
-        }
-
-        public override void Execute(object parameter)
-        {
-            chart.MouseInteractionMode = mouseInteractionMode;
         }
     }
 }
