@@ -10,11 +10,19 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
         return;
 
       base.OnLoaded();
-      DispatcherTimer timer = new DispatcherTimer(DispatcherPriority.Render) { Interval = TimeSpan.FromMilliseconds(30) };
+      timer = new DispatcherTimer(DispatcherPriority.Render) { Interval = TimeSpan.FromMilliseconds(30) };
       timer.Tick += (o, e) => InvalidateItems();
       timer.Start();
 
       isLoaded = true;
+    }
+
+    protected override void OnUnLoaded() {
+      // The next load starts a new timer.
+      if (timer != null) {
+        timer.Stop();
+        isLoaded = false;
+      }
     }
 
     public override void Invalidate(string propertyName) {
@@ -45,5 +53,6 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
 
     private bool isDirty;
     private bool isLoaded;
+    private DispatcherTimer timer;
   }
 }

@@ -39,12 +39,18 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
       if (this.Chart == null) {
         throw new System.InvalidOperationException("Must have TeltaTro.RasterEngine.UI.ChartControl.Chart as Parent");
       }
-      this.Chart.PropertyChanged += (s, a) => Invalidate(a.PropertyName);
+      // Detached first, so a panel that is loaded again still invalidates once per change.
+      this.Chart.PropertyChanged -= OnChartPropertyChanged;
+      this.Chart.PropertyChanged += OnChartPropertyChanged;
       // null stands for every property, which forces a first full draw.
       Invalidate(null);
     }
 
     protected virtual void OnUnLoaded() {
+    }
+
+    private void OnChartPropertyChanged(object sender, PropertyChangedEventArgs e) {
+      Invalidate(e.PropertyName);
     }
 
     public static T FindVisualParent<T>(DependencyObject element) where T : DependencyObject {

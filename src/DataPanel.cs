@@ -22,7 +22,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
         return;
 
       base.OnLoaded();
-      this.Chart.MouseLeftButtonDown += (o, e) => OnMouseLeftButtonDown(e);
+      this.Chart.MouseLeftButtonDown += OnChartMouseLeftButtonDown;
 
       visual = new DrawingVisual();
       if (Chart.UseBitmapCache()) {
@@ -56,8 +56,14 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
     protected override void OnUnLoaded() {
       if (timer != null) {
         timer.Stop();
+        // OnLoaded attaches the handler again on the next load, so each click is seen once.
+        this.Chart.MouseLeftButtonDown -= OnChartMouseLeftButtonDown;
         isLoaded = false;
       }
+    }
+
+    private void OnChartMouseLeftButtonDown(object sender, MouseButtonEventArgs e) {
+      OnMouseLeftButtonDown(e);
     }
 
     protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e) {
@@ -83,7 +89,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
       HitTestResult foundResult = null;
 
       // The click point is pushed first, so the stack pops it last. The 24 neighbours of the 5x5
-      // square are tried from (X+2, Y+2) backwards, and the first hit wins.
+      // square are tried from (X+2, Y+2) backwards, and the first hit on a series wins. A hit on
+      // the container's own background does not stop the search.
       nearbyPoints.Push(point);
       nearbyPoints.Push(new Point(point.X - 2, point.Y - 2));
       nearbyPoints.Push(new Point(point.X - 1, point.Y - 2));
@@ -116,7 +123,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
 
       for (int n = nearbyPoints.Count; n > 0; n--) {
         foundResult = VisualTreeHelper.HitTest(this, nearbyPoints.Pop());
-        if (foundResult != null)
+        if (foundResult != null && foundResult.VisualHit != visual)
           break;
       }
       

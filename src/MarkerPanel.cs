@@ -2,6 +2,7 @@ using TeltaTro.RasterEngine.UI.ChartControl.Helpers;
 using System;
 using System.Linq;
 using System.Windows;
+using System.Windows.Input;
 using System.Windows.Media;
 
 namespace TeltaTro.RasterEngine.UI.ChartControl
@@ -10,7 +11,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
     {
         /// <summary>
         /// These visuals are created lazily on the first marker render and dropped again when
-        /// marking is disabled.
+        /// marking or the marker style is disabled.
         /// </summary>
         private DrawingVisual markerShapeVisual;
         private DrawingVisual markerLabelsVisual;
@@ -41,12 +42,15 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             _markerPenSolid = new Pen(Chart.MarkerLineBrush, 1);
             _markerPenSolid.Freeze(); // immutablize the object
 
-            // The marker is redrawn on every mouse move over the chart. Nothing in this class
-            // detaches this handler.
-            Chart.PreviewMouseMove += (sender, args) =>
-            {
-                MarkerVisuals();
-            };
+            // The marker is redrawn on every mouse move over the chart. The handler is detached
+            // first, so a panel that is loaded again draws once per move.
+            Chart.PreviewMouseMove -= OnChartPreviewMouseMove;
+            Chart.PreviewMouseMove += OnChartPreviewMouseMove;
+        }
+
+        private void OnChartPreviewMouseMove(object sender, MouseEventArgs args)
+        {
+            MarkerVisuals();
         }
 
         /// <summary>
@@ -66,8 +70,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             {
                 if (Chart.MarkerStyle == MarkerStyle.Disabled)
                 {
-                    // When the style is Disabled, the visuals are removed, but the initialized
-                    // flag stays set.
+                    // When the style is Disabled, the visuals are removed and made anew once
+                    // another style is chosen.
+                    CleanMarkerVisuals();
                     Visuals.Clear();
                     return;
                 }
