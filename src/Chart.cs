@@ -282,7 +282,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             partChartTemplateRoot = GetTemplateChild("PART_ChartTemplateRoot") as Border;
             partPanningThumb = GetTemplateChild("PART_PanningThumb") as Thumb;
             partDataPanel = GetTemplateChild("PART_DataPanel") as Border;
+            // Detached first, so a template applied again zooms once per double click or wheel
+            // step.
+            this.MouseDoubleClick -= DoubleClickZoom;
             this.MouseDoubleClick += DoubleClickZoom;
+            this.MouseWheel -= MouseWheelZoom;
             this.MouseWheel += MouseWheelZoom;
 
             // Any mouse button press gives the chart keyboard focus.
@@ -1668,16 +1672,22 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         {
             if (d is Chart)
             {
-                (d as Chart).DataCollectionChanged();
+                (d as Chart).DataCollectionChanged(e.OldValue as ObservableCollection<DataSeries>);
             }
         }
 
         /// <summary>
-        /// Runs on every replacement of DataCollection, including the one in the constructor.
+        /// Runs on every replacement of DataCollection, including the one in the constructor. The
+        /// chart leaves the old collection and takes the range and selection of the new one.
         /// </summary>
-        private void DataCollectionChanged()
+        private void DataCollectionChanged(ObservableCollection<DataSeries> oldCollection)
         {
+            if (oldCollection != null)
+            {
+                oldCollection.CollectionChanged -= DataCollection_CollectionChanged;
+            }
             DataCollection.CollectionChanged += DataCollection_CollectionChanged;
+            DataCollection_CollectionChanged(DataCollection, new System.Collections.Specialized.NotifyCollectionChangedEventArgs(System.Collections.Specialized.NotifyCollectionChangedAction.Reset));
         }
 
         private void DataCollection_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -1734,7 +1744,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         /// </summary>
         private void DataSeriesOnPropertyChanged(object sender, PropertyChangedEventArgs args)
         {
-             if (sender is DataSeries)
+             // A series that has left DataCollection no longer changes the range or selection.
+             if (sender is DataSeries && DataCollection.Contains(sender as DataSeries))
              {
                 DataSeries ds = sender as DataSeries;
                  if (args.PropertyName.Equals("DataPoints"))
@@ -2336,12 +2347,13 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         }
 
         /// <summary>
-        /// Multiplies by ZoomFactor, so 1 becomes about 1.1487 and 2 about 2.2974.
+        /// Multiplies by ZoomFactor, so 1 becomes about 1.1487 and 2 about 2.2974. A result within
+        /// 1e-9 of a whole number is rounded to it, so five steps from 1 give exactly 2.
         /// </summary>
         private double IncrementZoomValue(double oldZoomValue)
         {
             var newZoomValue = oldZoomValue * ZoomFactor;
-            if (Math.Abs(Math.Round(newZoomValue) - newZoomValue) < 1e-323)
+            if (Math.Abs(Math.Round(newZoomValue) - newZoomValue) < 1e-9)
             {
                 return Math.Round(newZoomValue);
             }
@@ -2357,7 +2369,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         private double DecrementZoomValue(double oldZoomValue)
         {
             var newZoomValue = oldZoomValue / ZoomFactor;
-            if (Math.Abs(Math.Round(newZoomValue) - newZoomValue) < 1e-323)
+            if (Math.Abs(Math.Round(newZoomValue) - newZoomValue) < 1e-9)
             {
                 return Math.Round(newZoomValue);
             }
@@ -2375,11 +2387,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         {
             if (MouseInteractionMode == MouseInteractionMode.ZoomIn)
             {
-                AutoZoomChart(e.GetPosition(this), true, ChartClickModes.ZoomToPoint);
+                AutoZoomChart(e.GetPosition(partDataPanel), true, ChartClickModes.ZoomToPoint);
             }
             else if (MouseInteractionMode == MouseInteractionMode.ZoomOut)
             {
-                AutoZoomChart(e.GetPosition(this), false, ChartClickModes.ZoomToPoint);
+                AutoZoomChart(e.GetPosition(partDataPanel), false, ChartClickModes.ZoomToPoint);
             }
         }
 

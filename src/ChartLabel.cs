@@ -132,6 +132,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
       DrawingContext dcBackground = null;
       if (chart.UseBlurredBackgroundForText) {
         dcBackground = _textBackgroundVisual.RenderOpen();
+      } else {
+        // An empty drawing clears the blurred text of an earlier render.
+        _textBackgroundVisual.RenderOpen().Close();
       }
 
       using (DrawingContext dc = _textVisual.RenderOpen()) {

@@ -199,12 +199,13 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 		{
 			IsDirty = true;
 			// A new symbol object replaces the old one, so fill and stroke are copied onto it
-			// again. Its size and stroke width are fixed at 3 and 1.
+			// again. Its size and stroke width are fixed at 3 and 1, and its outline is drawn 2
+			// wide while the series is selected.
 			_symbol = Symbols.FromSymbolType(newSymbol);
 			_symbol.Fill = this.SymbolFill;
 			_symbol.Stroke = this.SymbolStroke;
 			_symbol.StrokeThickness = 1.0;
-			_symbolStrokePen = new Pen(_symbol.Stroke, _symbol.StrokeThickness);
+			_symbolStrokePen = new Pen(_symbol.Stroke, IsSelected ? 2.0 : _symbol.StrokeThickness);
 			_symbolStrokePen.Freeze();
 			_symbol.Size = 3;
 		}
@@ -254,7 +255,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 		private void SymbolStrokeBrushChanged(Brush brush)
 		{
 			_symbol.Stroke = brush;
-			_symbolStrokePen = new Pen(_symbol.Stroke, _symbol.StrokeThickness);
+			_symbolStrokePen = new Pen(_symbol.Stroke, IsSelected ? 2.0 : _symbol.StrokeThickness);
 			IsDirty = true;
 		}
 
@@ -338,7 +339,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 		private void StrokeThicknessChanged(double thickness)
 		{
-			_strokePen = new Pen(Stroke, thickness);
+			// A selected series keeps twice the stroke thickness.
+			_strokePen = new Pen(Stroke, IsSelected ? thickness * 2.0 : thickness);
 			_strokePen.Freeze();
 			redpen = new Pen(redbrush, StrokeThickness);
 			redpen.Freeze();
@@ -502,11 +504,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 		private void DataPointsChanged(ReadOnlyPointCollection points)
 		{
-            // The k-d tree is rebuilt only for up to 7500 points. Above that, NearestPoint2D keeps
-            // answering from the tree it had before.
+            // The k-d tree is made anew for every data set, but filled only for up to 7500
+            // points. Above that it stays empty, and NearestPoint2D searches by X alone.
+            IsDirty = true;
+            _kdTree = new KdTree();
             if (points.Count <= 7500) {
-                IsDirty = true;
-                _kdTree = new KdTree();
                 // The bounds are padded by 1 on every side so the extreme points lie inside them.
                 // For example, X from 0 to 100 gives a box from -1 to 101.
                 _kdTree.BoundingRect = new AxisAlignedRect(MinX - 1, MinY - 1, MaxX + 1, MaxY + 1);
@@ -514,6 +516,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
                     _kdTree.Insert(new Point2D(p));
                 }
             }
+			// The chart widens its range to the new points.
+			PropertyChanged.RaiseEvent(this, "DataPoints");
 		}
 
 		public ReadOnlyPointCollection DataPoints
@@ -597,8 +601,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 			double scaleY = _chart.Zoom.Y / _chart.Scale.Y;
 			
 			Point? lastPoint = null;
-            // This stays null for the first point, so a second point whose IsVisible is null is
-            // judged against null.
+            // The visibility of the last kept point, from the first point on.
             bool? lastIsVisible = null;
 			_points.Clear();
 			foreach (PointWithData p in this.DataPoints)
@@ -610,6 +613,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 				if (lastPoint == null)
 				{
 					lastPoint = pwd;
+					lastIsVisible = pwd.IsVisible;
 				} else {
 					// Thinning in screen units: a point is dropped when it lies less than 1 pixel
 					// right of the last kept point and less than 1 pixel above or below it, unless
@@ -676,6 +680,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 		{
 			// The result carries only coordinates. Data and IsVisible are null.
 			Point2D result = _kdTree.Nearest(new Point2D(point));
+			if (result == null)
+				return NearestPoint(point);
 			PointWithData pwd = new PointWithData(result.X, result.Y);
 			return pwd;
 		}

@@ -33,9 +33,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         /// </summary>
         protected override void RenderVisuals()
         {
-            // The short-circuit lets a null Chart get past this check, but Chart is read without a
-            // null check just below.
-            if (!IsVisible || Chart != null && Chart.ShowOuterFrame == ChartOuterFrame.None)
+            // Without a Chart there is no frame to draw, so the chart settings below are only
+            // read once it is there.
+            if (!IsVisible || Chart == null || Chart.ShowOuterFrame == ChartOuterFrame.None)
             {
                 Visuals.Clear(); // The frame is hidden
                 return;
