@@ -111,10 +111,10 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         }
 
         /// <summary>
-        /// Gets the count of the node in the hive
+        /// Gets the count of the nodes in the subtree
         /// </summary>
         /// <param name="node">The query node</param>
-        /// <returns>The count of the whole hive with query node as the hive root</returns>
+        /// <returns>The count of the whole subtree with the query node as its root</returns>
         private static int GetCount(Node node)
         {
             // A missing child counts as zero, which lets callers add both subtree counts without
@@ -143,12 +143,12 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             private AxisAlignedRect _rect;
 
             /// <summary>
-            /// The left branch, represents the left/bottom semi-sphere
+            /// The left branch, represents the left/bottom half-plane
             /// </summary>
             private Node _lb;
 
             /// <summary>
-            /// The right branch, represents the right/top semi-sphere
+            /// The right branch, represents the right/top half-plane
             /// </summary>
             private Node _rt;
 
@@ -254,16 +254,16 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         /// </summary>
         /// <param name="node">The node to be added to the tree</param>
         /// <param name="point">The <see cref="Point2D"/> to be inserted in the tree</param>
-        /// <param name="levelX">The node level</param>
-        /// <param name="axisAlignedRectX">The boundary rectangle</param>
+        /// <param name="level">The node level</param>
+        /// <param name="axisAlignedRect">The boundary rectangle</param>
         /// <returns>The new root of the subtree</returns>
-        private static Node Insert(Node node, Point2D point, int levelX, AxisAlignedRect axisAlignedRectX)
+        private static Node Insert(Node node, Point2D point, int level, AxisAlignedRect axisAlignedRect)
         {
             // An empty slot takes the new point. The node is given the cell narrowed by the
             // parent, or BoundingRect at the root.
             if (null == node)
             {
-                return new Node(point, levelX, axisAlignedRectX);
+                return new Node(point, level, axisAlignedRect);
             }
 
             int cmp;
@@ -272,10 +272,10 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             // The child cell is the current cell cut at the node's coordinate on this level's
             // axis. For example, cell (0,0)-(10,10) with node X=4 gives (0,0)-(4,10) on the left
             // and (4,0)-(10,10) on the right.
-            double xMin = axisAlignedRectX.XMin;
-            double xMax = axisAlignedRectX.XMax;
-            double yMin = axisAlignedRectX.YMin;
-            double yMax = axisAlignedRectX.YMax;
+            double xMin = axisAlignedRect.XMin;
+            double xMax = axisAlignedRect.XMax;
+            double yMin = axisAlignedRect.YMin;
+            double yMax = axisAlignedRect.YMax;
 
             if (node.IsLevelEven)
             {
@@ -305,11 +305,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             // Smaller on the split axis goes left. Greater goes right.
             if (cmp < 0)
             {
-                node.LbTree = Insert(node.LbTree, point, levelX + 1, rect);
+                node.LbTree = Insert(node.LbTree, point, level + 1, rect);
             }
             else if (cmp > 0)
             {
-                node.RtTree = Insert(node.RtTree, point, levelX + 1, rect);
+                node.RtTree = Insert(node.RtTree, point, level + 1, rect);
             }
             else
             {
@@ -318,7 +318,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
                 if ((node.IsLevelEven && Point2D.Y_ORDER.Compare(point, node.Point2D) != 0) ||
                     (!node.IsLevelEven && Point2D.X_ORDER.Compare(point, node.Point2D) != 0))
                 {
-                    node.RtTree = Insert(node.RtTree, point, levelX + 1, rect);
+                    node.RtTree = Insert(node.RtTree, point, level + 1, rect);
                 }
             }
 
