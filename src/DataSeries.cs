@@ -74,7 +74,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 		public static readonly DependencyProperty StrokeThicknessProperty =
 			DependencyProperty.Register("StrokeThickness", typeof(double), typeof(DataSeries), new FrameworkPropertyMetadata(1.0,
-				OnStrokeThicknessChanged, CoerceStrokeThicknessChanged));
+				OnStrokeThicknessChanged, CoerceStrokeThickness));
 
 		public static readonly DependencyProperty StrokePatternProperty = DependencyProperty.Register("StrokePattern", typeof(LinePattern), typeof(DataSeries),
 			new PropertyMetadata(LinePattern.Solid, OnStrokePatternChanged));
@@ -152,7 +152,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 				(d as DataSeries).SeriesMessageChanged(e.NewValue as SeriesMessage);
 		}
 
-		private void SeriesMessageChanged(SeriesMessage newnewMsg)
+		private void SeriesMessageChanged(SeriesMessage newMessage)
 		{
 
 		}
@@ -173,7 +173,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 				(d as DataSeries).HasErrorChanged((bool)e.NewValue);
 		}
 
-		private void HasErrorChanged(bool newnewMsg)
+		private void HasErrorChanged(bool hasError)
 		{
 
 		}
@@ -306,7 +306,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 		}
 
 
-		private static object CoerceStrokeThicknessChanged(DependencyObject d, object baseValue)
+		private static object CoerceStrokeThickness(DependencyObject d, object baseValue)
 		{
 			if (baseValue is double)
 			{
@@ -402,7 +402,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 				(d as DataSeries).StrokePatternChanged((LinePattern)e.OldValue, (LinePattern)e.NewValue);
 		}
 
-		private void StrokePatternChanged(LinePattern oldChartType, LinePattern newChartType)
+		private void StrokePatternChanged(LinePattern oldPattern, LinePattern newPattern)
 		{
 			IsDirty = true;
 		}
