@@ -88,11 +88,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
                 // This is the label phase: every fourth tick gets a label. When the start is
                 // negative the phase is mirrored, so labels stay on multiples of four spacings.
-                int intColor = (int)(Math.Abs(_startPoint.Y) / _currentSpacing.Y % 4);
+                int labelPhase = (int)(Math.Abs(_startPoint.Y) / _currentSpacing.Y % 4);
 
                 if (_startPoint.Y < 0.0)
                 {
-                    intColor = (int)(4.0d - (Math.Abs(_startPoint.Y) / _currentSpacing.Y % 4));
+                    labelPhase = (int)(4.0d - (Math.Abs(_startPoint.Y) / _currentSpacing.Y % 4));
                 }
 
                 double dblDataPos = double.NaN;
@@ -135,7 +135,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
                         // A label is drawn when the counter is a multiple of four. For example, a
                         // phase of 2 labels the third tick, then every fourth after it.
-                        if (intColor++ % 4 <= 0)
+                        if (labelPhase++ % 4 <= 0)
                         {
                             // White is the halo colour on the blurred layer. The real brush is set
                             // after the halo passes.
@@ -148,9 +148,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
                             if (labelsBkDrawingContext != null)
                             {
-                                int bkupScale = 5;
+                                int haloPasses = 5;
 
-                                while (bkupScale-- > 0)
+                                while (haloPasses-- > 0)
                                 {
                                     labelsBkDrawingContext.DrawText(formattedText, new Point(5, localHeight - dblDataPos));
                                 }
@@ -163,11 +163,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
                 }
 
                 // X-Axis
-                intColor = (int)(Math.Abs(_startPoint.X) / _currentSpacing.X % 4);
+                labelPhase = (int)(Math.Abs(_startPoint.X) / _currentSpacing.X % 4);
 
                 if (_startPoint.X < 0.0)
                 {
-                    intColor = (int)(4.0d - (Math.Abs(_startPoint.X) / _currentSpacing.X % 4));
+                    labelPhase = (int)(4.0d - (Math.Abs(_startPoint.X) / _currentSpacing.X % 4));
                 }
 
                 dblDataPos = double.NaN;
@@ -187,7 +187,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
                         ticksDrawingContext.DrawLine(_framePen, new Point(dblDataPos, localHeight - 4), new Point(dblDataPos, localHeight));
 
-                        if (intColor++ % 4 <= 0)
+                        if (labelPhase++ % 4 <= 0)
                         {
                             FormattedText formattedText = new FormattedText((dblXPos + _startPoint.X).ToString(),
                                                                             System.Globalization.CultureInfo.GetCultureInfo("en-us"),
@@ -197,9 +197,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
                                                                             Brushes.White);
                             if (labelsBkDrawingContext != null)
                             {
-                                int bkupScale = 5;
+                                int haloPasses = 5;
 
-                                while (bkupScale-- > 0)
+                                while (haloPasses-- > 0)
                                 {
                                     labelsBkDrawingContext.DrawText(formattedText, new Point(dblDataPos, localHeight - 15));
                                 }

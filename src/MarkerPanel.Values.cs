@@ -8,7 +8,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         /// The text that the popup marker shows for the Y value, which it gets as written by
         /// double.ToString().
         /// </summary>
-        private string getyValue(string yValue)
+        private string FormatYValue(string yValue)
         {
             return NumberFormatter.ForDisplay(yValue);
         }

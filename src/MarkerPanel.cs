@@ -167,7 +167,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
             // create a FormattedText object
             FormattedText formattedText = new FormattedText(Chart.XAxisLabel + ": " + xValue +
-                "\n" + Chart.YAxisLabel + ": " + getyValue(yValue.ToString()),
+                "\n" + Chart.YAxisLabel + ": " + FormatYValue(yValue.ToString()),
 
                                                             System.Globalization.CultureInfo.GetCultureInfo("en-us"),
                                                             System.Windows.FlowDirection.LeftToRight,
@@ -197,11 +197,11 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
             if (labelsBkDrawingContext != null)
             {
-                int bkupScale = 5;
+                int haloPasses = 5;
 
                 // The text is drawn five times on the blurred layer to thicken the halo behind the
                 // readable text.
-                while (bkupScale-- > 0)
+                while (haloPasses-- > 0)
                 {
                     labelsBkDrawingContext.DrawText(formattedText, new Point(x + 10, y + 10));
                 }
@@ -273,9 +273,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
             if (labelsBkDrawingContext != null)
             {
-                int bkupScale = 5;
+                int haloPasses = 5;
 
-                while (bkupScale-- > 0)
+                while (haloPasses-- > 0)
                 {
                     labelsBkDrawingContext.DrawText(formattedText, new Point(panelWidth - 5, _position.Y + 5));
                 }
@@ -301,9 +301,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             // create a description render
             if (labelsBkDrawingContext != null)
             {
-                int bkupScale = 5;
+                int haloPasses = 5;
 
-                while (bkupScale-- > 0)
+                while (haloPasses-- > 0)
                 {
                     labelsBkDrawingContext.DrawText(formattedText, new Point(_position.X + 5, 5));
                 }
