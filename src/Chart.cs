@@ -141,11 +141,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             // A collection given as a metadata default is one instance shared by every Chart, so
             // each instance gets its own collections here. Setting DataCollection also runs
             // OnDataCollectionChanged, which subscribes to the new collection.
-            var observableCollection = new ObservableCollection<ChartItem>();
-            SetValue(ChartItemCollectionProperty, observableCollection);
-
-            var observableCollection1 = new ObservableCollection<DataSeries>();
-            SetValue(DataCollectionProperty, observableCollection1);
+            SetValue(ChartItemCollectionProperty, new ObservableCollection<ChartItem>());
+            SetValue(DataCollectionProperty, new ObservableCollection<DataSeries>());
 
             ResetChartCommand = new TeltaTro.RasterEngine.UI.Common.Commands.RelayCommand(ResetChartCommandHandler);
             SelectDataSeriesCommand = new TeltaTro.RasterEngine.UI.Common.Commands.RelayCommand(SelectDataSeriesCommandHandler);

@@ -51,9 +51,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
       double offsetX = (this.Position.X * chart.Zoom.X / chart.Scale.X) - chart.Offset.X - size / 2;
       double offsetY = chart.ChartPanelHeight - (this.Position.Y * chart.Zoom.Y / chart.Scale.Y) + chart.Offset.Y - size / 2;
 
-      Vector vector = new Vector(offsetX, offsetY);
-
-      this.Visual.Offset = vector;
+      this.Visual.Offset = new Vector(offsetX, offsetY);
     }
 
     protected abstract Geometry RenderItem();

@@ -175,8 +175,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl {
         isDirty = true;
       }
 
-      Vector vector = new Vector(offsetX, offsetY);
-      visual.Offset = vector;
+      visual.Offset = new Vector(offsetX, offsetY);
     }
 
     private void InvalidateItems() {

@@ -359,11 +359,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 			// Each series gets its own collection and message, because a reference-type default in
 			// the property metadata is one instance shared by every series.
-			ReadOnlyPointCollection rpc = new ReadOnlyPointCollection();
-			this.SetValue(DataSeries.DataPointsProperty, rpc);
-
-			SeriesMessage msg = new SeriesMessage();
-			this.SetValue(DataSeries.SeriesMessageProperty, msg);
+			this.SetValue(DataSeries.DataPointsProperty, new ReadOnlyPointCollection());
+			this.SetValue(DataSeries.SeriesMessageProperty, new SeriesMessage());
 
 			// Built from the default Stroke (black) and thickness 1.0, before any property is set.
 			_strokePen = new Pen(Stroke, StrokeThickness);
@@ -371,9 +368,9 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 			SetValue(DataSeries.HasErrorProperty, false);
 
-			redbrush.Color = Color.FromArgb((byte)255, (byte)255, (byte)0, (byte)0);
-			greenbrush.Color = Color.FromArgb((byte)255, (byte)0, (byte)255, (byte)0);
-			transparentbrush.Color = Color.FromArgb((byte)0, (byte)0, (byte)0, (byte)0);
+			redbrush.Color = Color.FromArgb(255, 255, 0, 0);
+			greenbrush.Color = Color.FromArgb(255, 0, 255, 0);
+			transparentbrush.Color = Color.FromArgb(0, 0, 0, 0);
 
 			redpen = new Pen(redbrush, StrokeThickness);
 			redbrush.Freeze();
@@ -639,8 +636,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 			// _chart is only set by MakeTidy, so MakeTidy must run before this.
 			double left = MinX * _chart.Zoom.X / _chart.Scale.X - _chart.Offset.X;
 			double top = _chart.ChartPanelHeight - MinY * _chart.Zoom.Y / _chart.Scale.Y + _chart.Offset.Y;
-			Vector offsetVector = new Vector(left, top);
-			_visual.Offset = offsetVector;
+			_visual.Offset = new Vector(left, top);
 		}
 
 		/// <summary>
@@ -682,8 +678,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 			Point2D result = _kdTree.Nearest(new Point2D(point));
 			if (result == null)
 				return NearestPoint(point);
-			PointWithData pwd = new PointWithData(result.X, result.Y);
-			return pwd;
+			return new PointWithData(result.X, result.Y);
 		}
 
 		protected virtual void RenderVisual(Chart chart)
@@ -705,8 +700,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 			// stroked.
 			LineSegment lineSegment = new LineSegment(_points[index + 1], true);
 			PathFigure pathFigure = new PathFigure(_points[index], new List<PathSegment> { lineSegment }, false);
-			PathGeometry g = new PathGeometry(new List<PathFigure> { pathFigure });
-			return g;
+			return new PathGeometry(new List<PathFigure> { pathFigure });
 		}
 	}
 
