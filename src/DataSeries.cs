@@ -368,8 +368,8 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 			SetValue(DataSeries.HasErrorProperty, false);
 
-			redbrush.Color = Color.FromArgb(255, 255, 0, 0);
-			greenbrush.Color = Color.FromArgb(255, 0, 255, 0);
+			redbrush.Color = Colors.Red;
+			greenbrush.Color = Colors.Lime;
 			transparentbrush.Color = Color.FromArgb(0, 0, 0, 0);
 
 			redpen = new Pen(redbrush, StrokeThickness);
@@ -501,11 +501,12 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
 		private void DataPointsChanged(ReadOnlyPointCollection points)
 		{
-            // The k-d tree is made anew for every data set, but filled only for up to 7500
-            // points. Above that it stays empty, and NearestPoint2D searches by X alone.
+            // The k-d tree is made anew for every data set, but filled only for up to
+            // Chart.PointLimit points. Above that it stays empty, and NearestPoint2D searches by
+            // X alone.
             IsDirty = true;
             _kdTree = new KdTree();
-            if (points.Count <= 7500) {
+            if (points.Count <= Chart.PointLimit) {
                 // The bounds are padded by 1 on every side so the extreme points lie inside them.
                 // For example, X from 0 to 100 gives a box from -1 to 101.
                 _kdTree.BoundingRect = new AxisAlignedRect(MinX - 1, MinY - 1, MaxX + 1, MaxY + 1);
