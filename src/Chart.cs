@@ -1439,7 +1439,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
         {
             if (baseValue is Point)
             {
-                var result = new Point(((Point)baseValue).X, ((Point)baseValue).Y);
+                var result = (Point)baseValue;
 
                 if (d is Chart)
                 {
@@ -2107,7 +2107,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
 
         #endregion public SpacingY property
 
-        #region public SpacingY property
+        #region SpacingX and SpacingY change callback
 
         /// <summary>
         /// Changing either spacing goes through Invalidate, so listeners re-read the data.
@@ -2117,7 +2117,7 @@ namespace TeltaTro.RasterEngine.UI.ChartControl
             (d as Chart).Invalidate();
         }
 
-        #endregion public SpacingY property
+        #endregion SpacingX and SpacingY change callback
 
         #region public ChartCommands property
 
